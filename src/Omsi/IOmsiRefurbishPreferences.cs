@@ -1,0 +1,11 @@
+namespace Nokia.CareSuite.MultiTools.Omsi
+{
+  interface IOmsiRefurbishPreferences
+  {
+    bool LogEnabled { get; }    
+    string LogPath { get; }
+    string LogFormat { get; }
+  }
+
+  
+}
