@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Nokia.CareSuite.Diagnostics;
 using Nokia.CareSuite.Connectivity;
 using Nokia.CareSuite.MultiTools.Primitives;
@@ -93,12 +94,18 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
             FirmwareVersion selectedSoftWareVersion = null;
 
-            foreach (FirmwareVersion version in this.updateInformation.FirmwareVersions)
+            foreach (FirmwareVersion version in this.updateInformation.FirmwareVersions ?? Enumerable.Empty<FirmwareVersion>())
             {
                 if (string.Compare(version.Version, firmwareVersion, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     selectedSoftWareVersion = version;
                 }
+            }
+
+            if (selectedSoftWareVersion == null)
+            {
+                this.RaiseCompletedEvent(new ArgumentException(string.Format("Software version {0} not found", firmwareVersion)));
+                return;
             }
             this.BeginSoftwareUpdate(selectedSoftWareVersion);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Nokia.CareSuite.MultiTools.Primitives;
 using Nokia.Omsi.Module.v20;
 using Nokia.Omsi.Data;
@@ -153,7 +154,7 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
       FirmwareVersion firmwareVersion = null;
 
-      foreach (FirmwareVersion fwVersion in updateInformation.FirmwareVersions)
+      foreach (FirmwareVersion fwVersion in updateInformation.FirmwareVersions ?? Enumerable.Empty<FirmwareVersion>())
       {
         if (string.Compare(fwVersion.Version, firmwareVersionToFlash, StringComparison.OrdinalIgnoreCase) == 0)
         {
@@ -161,12 +162,26 @@ namespace Nokia.CareSuite.MultiTools.Omsi
         }
       }
 
+      if (firmwareVersion == null)
+      {
+        RaiseCompletedEvent(new ArgumentException(string.Format("Software version {0} not found", firmwareVersionToFlash)));
+        return;
+      }
+
       BeginRefurbish(firmwareVersion);
     }
 
     private void BeginRefurbish(FirmwareVersion firmwareVersion)
     {
-      refurbishLogInformation = CollectRefurbishLogInformation(phoneInformation, updateInformation);
+      try
+      {
+        refurbishLogInformation = CollectRefurbishLogInformation(phoneInformation, updateInformation);
+      }
+      catch (Exception ex)
+      {
+        RaiseCompletedEvent(ex);
+        return;
+      }
 
       phoneUpdater = new UpdatePhone(module, oclConnection, phoneInformation.PhoneId);
       phoneUpdater.ProgressEvent += HandlePhoneUpdaterProgressEvent;

@@ -145,7 +145,7 @@ namespace Nokia.CareSuite.MultiTools.Omsi.Tests
         {
             IConnection connection = Attach();
 
-            Assert.NotNull(Run(softwareUpdate.GetSoftwareUpdate(connection), "9.9").Error);
+            Assert.Contains("9.9", Run(softwareUpdate.GetSoftwareUpdate(connection), "9.9").Error.Message);
             Assert.Equal(Current, Read(softwareUpdate.GetProductInfoReader(connection)).ProductInfo.SoftwareVersion);
         }
 
@@ -204,25 +204,34 @@ namespace Nokia.CareSuite.MultiTools.Omsi.Tests
         }
 
         [Fact]
-        public void RefurbishToVersionNotOnOfferLogsTheFailure()
+        public void RefurbishToVersionNotOnOfferIsNotFound()
         {
             IConnection connection = Attach();
-            FlashingCompletedEventArgs completed = Run(refurbish.GetRefurbish(connection), "9.9");
 
-            Assert.NotNull(completed.Error);
-            string[] log = LogLines();
-            Assert.Contains("RefurbishSucceed: False", log);
-            Assert.Contains("RefurbishErrorText: " + completed.Error.Message, log);
+            Assert.Contains("9.9", Run(refurbish.GetRefurbish(connection), "9.9").Error.Message);
+            Assert.Equal(Current, Read(refurbish.GetProductInfoReader(connection)).ProductInfo.SoftwareVersion);
+            Assert.False(Directory.Exists(logDirectory));
         }
 
         [Fact]
-        public void ModelNameWithoutTypeDesignatorFailsTheStart()
+        public void PhoneWithNoVersionListCompletesNotFound()
+        {
+            Connection oclConnection = Program.CreatePhone(phone);
+            oclConnection.UpdateInformation.FirmwareVersions = null;
+            IConnection connection = Attach(oclConnection);
+
+            Assert.Contains(Other, Run(softwareUpdate.GetSoftwareUpdate(connection), Other).Error.Message);
+            Assert.Contains(Other, Run(refurbish.GetRefurbish(connection), Other).Error.Message);
+        }
+
+        [Fact]
+        public void ModelNameWithoutTypeDesignatorCompletesWithTheError()
         {
             phone["ModelName"] = "Lumia 920";
             IConnection connection = Attach();
-            IRefurbish job = refurbish.GetRefurbish(connection);
 
-            Assert.Throws<FormatException>(() => job.Start(Other));
+            Assert.IsType<FormatException>(Run(refurbish.GetRefurbish(connection), Other).Error);
+            Assert.Equal(Current, Read(refurbish.GetProductInfoReader(connection)).ProductInfo.SoftwareVersion);
         }
     }
 }
