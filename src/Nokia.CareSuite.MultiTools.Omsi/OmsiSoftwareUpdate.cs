@@ -24,8 +24,6 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
         private EventHandler<FlashingCompletedEventArgs> completed;
 
-        private static EventHandler<UserInteractionEventArgs> doUserInteraction;
-
         private EventHandler<UserInteractionEventArgs> userInteraction = delegate(object sender, UserInteractionEventArgs e) { };
 
         internal OmsiSoftwareUpdate(OmsiConnectionInternal omsiConnectionInternal, OmsiModule module, Connection oclConnection)
