@@ -35,20 +35,20 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
         public event EventHandler<FlashingProgressEventArgs> OnProgress
         {
-            add { progress = (EventHandler<FlashingProgressEventArgs>)Delegate.Combine(progress, value); }
-            remove { progress = (EventHandler<FlashingProgressEventArgs>)Delegate.Remove(progress, value); }
+            add { progress += value; }
+            remove { progress -= value; }
         }
 
         public event EventHandler<FlashingCompletedEventArgs> OnCompleted
         {
-            add { completed = (EventHandler<FlashingCompletedEventArgs>)Delegate.Combine(completed, value); }
-            remove { completed = (EventHandler<FlashingCompletedEventArgs>)Delegate.Remove(completed, value); }
+            add { completed += value; }
+            remove { completed -= value; }
         }
 
         public event EventHandler<UserInteractionEventArgs> OnUserInteraction
         {
-            add { userInteraction = (EventHandler<UserInteractionEventArgs>)Delegate.Combine(userInteraction, value); }
-            remove { userInteraction = (EventHandler<UserInteractionEventArgs>)Delegate.Remove(userInteraction, value); }
+            add { userInteraction += value; }
+            remove { userInteraction -= value; }
         }
 
         public void Start(string softwareVersion)

@@ -38,26 +38,26 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
     public event EventHandler<FlashingProgressEventArgs> OnProgress
     {
-        add { progressDelegate = (EventHandler<FlashingProgressEventArgs>)Delegate.Combine(progressDelegate, value); }
-        remove { progressDelegate = (EventHandler<FlashingProgressEventArgs>)Delegate.Remove(progressDelegate, value); }
+        add { progressDelegate += value; }
+        remove { progressDelegate -= value; }
     }
 
     public event EventHandler<FlashingCompletedEventArgs> OnCompleted
     {
-        add { completedDelegate = (EventHandler<FlashingCompletedEventArgs>)Delegate.Combine(completedDelegate, value); }
-        remove { completedDelegate = (EventHandler<FlashingCompletedEventArgs>)Delegate.Remove(completedDelegate, value); }
+        add { completedDelegate += value; }
+        remove { completedDelegate -= value; }
     }
 
     public event EventHandler<UserInteractionEventArgs> OnUserInteraction
     {
-        add { userInteractionDelegate = (EventHandler<UserInteractionEventArgs>)Delegate.Combine(userInteractionDelegate, value); }
-        remove { userInteractionDelegate = (EventHandler<UserInteractionEventArgs>)Delegate.Remove(userInteractionDelegate, value); }
+        add { userInteractionDelegate += value; }
+        remove { userInteractionDelegate -= value; }
     }
 
     public event EventHandler<AdvancedUserInteractionEventArgs> OnAdvancedUserInteraction
     {
-        add { advancedUserInteractionDelegate = (EventHandler<AdvancedUserInteractionEventArgs>)Delegate.Combine(advancedUserInteractionDelegate, value); }
-        remove { advancedUserInteractionDelegate = (EventHandler<AdvancedUserInteractionEventArgs>)Delegate.Remove(advancedUserInteractionDelegate, value); }
+        add { advancedUserInteractionDelegate += value; }
+        remove { advancedUserInteractionDelegate -= value; }
     }
 
     public void Start(string softwareVersion)
