@@ -22,8 +22,8 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
     private EventHandler<FlashingProgressEventArgs> progressDelegate;
     private EventHandler<FlashingCompletedEventArgs> completedDelegate;
-    private EventHandler<UserInteractionEventArgs> userInteractionDelegate = (e, p) => { };
-    private EventHandler<AdvancedUserInteractionEventArgs> advancedUserInteractionDelegate = (e, p) => { };
+    private EventHandler<UserInteractionEventArgs> userInteractionDelegate = (sender, e) => { };
+    private EventHandler<AdvancedUserInteractionEventArgs> advancedUserInteractionDelegate = (sender, e) => { };
 
     
 
@@ -99,13 +99,13 @@ namespace Nokia.CareSuite.MultiTools.Omsi
             throw new ArgumentNullException("rawModelName");
         }
         
-        int removeTypeDesignatorBracketIndex = rawModelName.IndexOf("(");
-        bool containsTypeDesignatorBracket = removeTypeDesignatorBracketIndex > -1;
+        int typeDesignatorBracketIndex = rawModelName.IndexOf("(");
+        bool containsTypeDesignatorBracket = typeDesignatorBracketIndex > -1;
         if (!containsTypeDesignatorBracket)
         {
             throw new FormatException();
         }
-        string modelName = rawModelName.Substring( 0, removeTypeDesignatorBracketIndex - 1 );
+        string modelName = rawModelName.Substring( 0, typeDesignatorBracketIndex - 1 );
 
         return modelName;
     }
@@ -117,13 +117,13 @@ namespace Nokia.CareSuite.MultiTools.Omsi
             throw new ArgumentNullException("rawModelName");
         }
         
-        int modelNameBracketIndex = rawModelName.IndexOf("(");
-        bool containsOpenModelNameBracket = modelNameBracketIndex > -1;
+        int typeDesignatorBracketIndex = rawModelName.IndexOf("(");
+        bool containsOpenModelNameBracket = typeDesignatorBracketIndex > -1;
         if (!containsOpenModelNameBracket)
         {
             throw new FormatException("Type designator must be enclosed by parentheses for omsi device.");
         }
-        string typeDesignator = rawModelName.Substring(modelNameBracketIndex + 1, rawModelName.Length - modelNameBracketIndex - 2);
+        string typeDesignator = rawModelName.Substring(typeDesignatorBracketIndex + 1, rawModelName.Length - typeDesignatorBracketIndex - 2);
 
         return typeDesignator;
     }
