@@ -100,14 +100,11 @@ namespace Nokia.CareSuite.MultiTools.Omsi
         }
         
         int typeDesignatorBracketIndex = rawModelName.IndexOf("(");
-        bool containsTypeDesignatorBracket = typeDesignatorBracketIndex > -1;
-        if (!containsTypeDesignatorBracket)
+        if (typeDesignatorBracketIndex < 0)
         {
             throw new FormatException();
         }
-        string modelName = rawModelName.Substring( 0, typeDesignatorBracketIndex - 1 );
-
-        return modelName;
+        return rawModelName.Substring( 0, typeDesignatorBracketIndex - 1 );
     }
 
     private static string ParseTypeDesignator(string rawModelName)
@@ -118,14 +115,11 @@ namespace Nokia.CareSuite.MultiTools.Omsi
         }
         
         int typeDesignatorBracketIndex = rawModelName.IndexOf("(");
-        bool containsOpenModelNameBracket = typeDesignatorBracketIndex > -1;
-        if (!containsOpenModelNameBracket)
+        if (typeDesignatorBracketIndex < 0)
         {
             throw new FormatException("Type designator must be enclosed by parentheses for omsi device.");
         }
-        string typeDesignator = rawModelName.Substring(typeDesignatorBracketIndex + 1, rawModelName.Length - typeDesignatorBracketIndex - 2);
-
-        return typeDesignator;
+        return rawModelName.Substring(typeDesignatorBracketIndex + 1, rawModelName.Length - typeDesignatorBracketIndex - 2);
     }
 
     private void HandlePhoneInfoReadingCompleted(IAsyncResult asyncResult)
@@ -190,7 +184,7 @@ namespace Nokia.CareSuite.MultiTools.Omsi
 
     private RefurbishLogInformation CollectRefurbishLogInformation(PhoneInformation phoneInformation, UpdateInformation updateInformation)
     {
-        RefurbishLogInformation refurbishLogInformation = new RefurbishLogInformation
+        return new RefurbishLogInformation
             {
                 Esn = phoneInformation.PhoneId.EsnNumber,
                 FirmwareVersion = updateInformation.DefaultFirmware.Version,
@@ -202,7 +196,6 @@ namespace Nokia.CareSuite.MultiTools.Omsi
                 RefurbishErrorText = null,
                 RefurbishSucceed = false
             };
-        return refurbishLogInformation;
     }
 
     private void HandleRefurbishCompleted(IAsyncResult asyncResult)
